@@ -72,6 +72,7 @@ namespace UpdateTKFirmware
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern Boolean GetExitCodeProcess(IntPtr Handle, out Int32 Wait);
 
+        [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
             public IntPtr hProcess;
