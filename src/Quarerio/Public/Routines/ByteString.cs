@@ -664,6 +664,8 @@ namespace Quarerio.Public.Routines
             if (Bit > 1) Bit = 1;
             if (Bit > 0 )
                 FArray[byte_number] = (byte) (FArray[byte_number] | ( 1 << ( (int) (Bit_Number % 8))));
+            else
+                FArray[byte_number] = (byte) (FArray[byte_number] & ~( 1 << ( (int) (Bit_Number % 8))));
           
         }
 
