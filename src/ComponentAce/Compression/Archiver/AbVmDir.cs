@@ -51,16 +51,21 @@ namespace ComponentAce.Compression.Archiver
             // Bounds are checked against the logical Count, not the list's capacity.
             if ((Index < 0) || (Index >= this.Count))
                 throw ExceptionBuilder.Exception(ArchiverExceptionEnum.DirArraySetItem);
+            // The stored item is Value itself, so its extra fields are copied from the list it had
+            // into new blocks of their own.
+            ExtraFieldDataBlockArrayList SourceExtraFields = Value.ExtraFields;
             FItems[Index] = Value;
             if (FItems[Index].ExtraFields != null)
             {
-                FItems[Index].ExtraFields.Capacity = Value.ExtraFields.Length;
-                for (int i = 0; i < FItems[Index].ExtraFields.Length; i++)
+                FItems[Index].ExtraFields = new ExtraFieldDataBlockArrayList();
+                FItems[Index].ExtraFields.Capacity = SourceExtraFields.Length;
+                for (int i = 0; i < SourceExtraFields.Length; i++)
                 {
-                    FItems[Index].ExtraFields[i].headerID = Value.ExtraFields[i].headerID;
-                    FItems[Index].ExtraFields[i].dataSize = Value.ExtraFields[i].dataSize;
+                    FItems[Index].ExtraFields[i] = new ExtraFieldDataBlock();
+                    FItems[Index].ExtraFields[i].headerID = SourceExtraFields[i].headerID;
+                    FItems[Index].ExtraFields[i].dataSize = SourceExtraFields[i].dataSize;
                     FItems[Index].ExtraFields[i].pData = new byte[FItems[Index].ExtraFields[i].dataSize];
-                    Array.Copy(Value.ExtraFields[i].pData, 0, FItems[Index].ExtraFields[i].pData, 0, FItems[Index].ExtraFields[i].dataSize);
+                    Array.Copy(SourceExtraFields[i].pData, 0, FItems[Index].ExtraFields[i].pData, 0, FItems[Index].ExtraFields[i].dataSize);
                 }
             }
         }
@@ -121,11 +126,10 @@ namespace ComponentAce.Compression.Archiver
             {
                 if (Value == 0)
                 {
-                    // Count still returns the old count here, because ItemCount is updated only
-                    // afterwards.
-                    for (int i = Value; i < this.Count; i++)
+                    // Only the items the list really holds; a slot may be empty.
+                    for (int i = Value; i < FItems.Length; i++)
                     {
-                        if (FItems[i].ExtraFields.Length != 0)
+                        if (FItems[i] != null && FItems[i].ExtraFields != null && FItems[i].ExtraFields.Length != 0)
                             FItems[i].ExtraFields = null;
                     }
                     FItems.Capacity = Value;
