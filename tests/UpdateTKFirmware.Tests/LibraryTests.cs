@@ -77,6 +77,16 @@ namespace UpdateTKFirmware.Tests
             Assert.True(watchDog.Close_Existing_WatchDog());
             Assert.Null(TTK16L_WatchDog.Open_Existing_Watch_Dog());
             Assert.False(TTK16L_WatchDog.Register_Main_Application_Start_OK());
+
+            // The stop request is confirmed only once the watchdogs have been stopped.
+            Type list = typeof(TTK16L_WatchDog).Assembly.GetType("Quarerio.TK_16L.Common.TTK16L_WatchDog_List");
+            object[] request = new object[1];
+            Assert.True((bool)list.GetMethod("RequestToStopWatchdogs").Invoke(null, request));
+            IntPtr confirmation = (IntPtr)request[0];
+            Assert.Equal(API.WAIT_TIMEOUT, API.WaitForSingleObject(confirmation, 0));
+            Assert.True((bool)list.GetMethod("Check_For_External_Stop_WatchDogs_Request").Invoke(null, null));
+            Assert.Equal(API.WAIT_OBJECT_0, API.WaitForSingleObject(confirmation, 0));
+            Assert.True(API.CloseHandle(confirmation));
         }
 
         [Fact]

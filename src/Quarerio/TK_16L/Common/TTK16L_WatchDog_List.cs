@@ -144,9 +144,9 @@ namespace Quarerio.TK_16L.Common
         /// </summary>
         public static bool RequestToStopWatchdogs(out IntPtr hHandle)
         {
-            // Manual-reset event created already signalled (both flags true). The caller owns the
-            // returned handle and must close it.
-            hHandle = API.CreateEvent(IntPtr.Zero, true, true, event_stop_all_watchdogs_name);
+            // Manual-reset event created not signalled, so a wait on it returns only once the
+            // watchdogs are stopped. The caller owns the returned handle and must close it.
+            hHandle = API.CreateEvent(IntPtr.Zero, true, false, event_stop_all_watchdogs_name);
             return hHandle != IntPtr.Zero;
         }
 
