@@ -45,6 +45,11 @@ namespace UpdateTKFirmware.Tests
             Assert.Null(chain.SubByteString(12, 1));
             Assert.True(new ByteString(chain).IsEqual(chain));
             Assert.ThrowsAny<Exception>(delegate { byte b = chain[11]; });
+
+            // Encoding.Default is UTF-8 here: more bytes than characters.
+            ByteString text = new ByteString("Ключ");
+            Assert.Equal(8u, text.Length);
+            Assert.Equal("Ключ", text.ToString());
         }
 
         [Fact]

@@ -77,13 +77,13 @@ namespace Quarerio.Public.Routines
         /// <param name="aString"></param>
         public ByteString(string aString)
         {
-            // Capacity and Length are both set to the character count. This relies on
-            // Encoding.Default giving one byte per character.
-            FCapacity = (uint)(aString.Length);
+            // Capacity and Length are both set to the byte count of Encoding.Default, which is the
+            // character count where it gives one byte per character.
+            FCapacity = (uint)(Encoding.Default.GetByteCount(aString));
             Create_Array();
             Encoding.Default.GetBytes(aString, 0, aString.Length, FArray, 0);
 
-            FLength = (uint)(aString.Length);
+            FLength = FCapacity;
 
         }
 
@@ -438,10 +438,11 @@ namespace Quarerio.Public.Routines
 
         public void Add(ByteString aByteString)
         {
-            Recreate_Array ( FLength + aByteString.Length);
+            uint count = aByteString.Length;
+            Recreate_Array ( FLength + count);
 
             uint start = FLength;
-            for (int i = 0; i < aByteString.Length; i++)
+            for (int i = 0; i < count; i++)
             {
                 FArray[start + i] = aByteString.FArray[i];
                 FLength++;
