@@ -22,8 +22,8 @@ namespace Quarerio.Public
         public PrvWinAPIException(string message, ExceptCodeWinAPI code)
             : base(message + ": " + GetErrorMessage(Marshal.GetLastWin32Error()), ExceptionClass.FileIO, (int)code)
         {
-            // Read a second time; it equals the code in the message only if nothing in between
-            // changed the last error.
+            // Read a second time; it equals the code in the message, because LocalFree does not
+            // record a last error of its own.
             win32Error = Marshal.GetLastWin32Error();
         }
 
@@ -48,10 +48,10 @@ namespace Quarerio.Public
                 int nSize,
                 int[] Arguments);
 
-        [DllImport("coredll.dll", EntryPoint = "LocalFree", SetLastError = true)]
+        [DllImport("coredll.dll", EntryPoint = "LocalFree", SetLastError = false)]
         private static extern IntPtr LocalFreeCE(IntPtr hMem);
 
-        [DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = true)]
+        [DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = false)]
         private static extern IntPtr LocalFreeWIN(IntPtr hMem);
 
         private static string GetErrorMessage(int errorNumber)
@@ -61,7 +61,7 @@ namespace Quarerio.Public
             // AllocateBuffer makes the system allocate msgBuff; it must be released with
             // LocalFree, which FreeHGlobal does.
             int len = FormatMessage(
-                FormatMessageFlags.AllocateBuffer | FormatMessageFlags.FromSystem,
+                FormatMessageFlags.AllocateBuffer | FormatMessageFlags.FromSystem | FormatMessageFlags.IgnoreInserts,
                                         0,
                                         errorNumber,
                                         0,
