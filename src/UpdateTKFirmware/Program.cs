@@ -72,6 +72,9 @@ namespace UpdateTKFirmware
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern Boolean GetExitCodeProcess(IntPtr Handle, out Int32 Wait);
 
+        [DllImport("coredll.dll", SetLastError = true)]
+        public static extern Boolean CloseHandle(IntPtr Handle);
+
         [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
@@ -750,6 +753,8 @@ namespace UpdateTKFirmware
                 }
             }
 
+            CloseHandle(pi.hProcess);
+            CloseHandle(pi.hThread);
             WriteToConsoleAndLog("exit code process got");
 
             WriteToConsoleAndLog("Script excuting finish");
