@@ -6,6 +6,7 @@ using ComponentAce.Compression.Archiver;
 using ComponentAce.Compression.ZipForge;
 
 using Quarerio.TK_16L.Common;
+using Quarerio.Common.Shared;
 using System.Runtime.InteropServices;
 namespace UpdateTKFirmware
 {
@@ -71,9 +72,6 @@ namespace UpdateTKFirmware
 
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern Boolean GetExitCodeProcess(IntPtr Handle, out Int32 Wait);
-
-        [DllImport("coredll.dll", SetLastError = true)]
-        public static extern Boolean CloseHandle(IntPtr Handle);
 
         [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
@@ -753,8 +751,8 @@ namespace UpdateTKFirmware
                 }
             }
 
-            CloseHandle(pi.hProcess);
-            CloseHandle(pi.hThread);
+            API.CloseHandle(pi.hProcess);
+            API.CloseHandle(pi.hThread);
             WriteToConsoleAndLog("exit code process got");
 
             WriteToConsoleAndLog("Script excuting finish");
