@@ -57,12 +57,12 @@ namespace Quarerio.Public
                        (UInt32)share,
                         0,              // default security
                         (UInt32)mode,
-                       0x80000000,      // write through
+                       (UInt32)FileFlagsEx.WriteThrough,
                         0);             // no attr. template
 
             // -1 is the native invalid-handle value; _hFile stays -1 on failure, so later calls
             // fail in CheckHandle.
-            if (_hFile == (IntPtr)(-1))
+            if (_hFile == (IntPtr)InvalidHandle)
             {
                 throw new PrvWinAPIException(ExceptMessWinAPI.FailedCreateFile, ExceptCodeWinAPI.FailedCreateFile);
             }
@@ -361,7 +361,7 @@ namespace Quarerio.Public
         private bool CheckHandle(IntPtr hPtr, bool throwException)
         {
             // Both zero ("never opened or closed") and -1 ("failed open") count as invalid.
-            if (hPtr == IntPtr.Zero || (IntPtr)hPtr == (IntPtr)(-1))
+            if (hPtr == IntPtr.Zero || hPtr == (IntPtr)InvalidHandle)
             {
                 if( throwException )
                     throw new PrvWinAPIException(ExceptMessWinAPI.IncorrectHandle, ExceptCodeWinAPI.IncorrectHandle);
