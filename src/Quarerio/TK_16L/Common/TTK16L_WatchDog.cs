@@ -38,7 +38,7 @@ namespace Quarerio.TK_16L.Common
       /// Same layout, but the first field carries an existing watchdog handle; start, stop and
       /// refresh use this form.
       /// </summary>
-      private struct _WDAPIStruct_2
+      private struct _WDAPIHandleStruct
         {
         public IntPtr watchdog;
         public uint dwPeriod;
@@ -61,25 +61,25 @@ namespace Quarerio.TK_16L.Common
 
       [DllImport ("coredll.dll", EntryPoint="KernelLibIoControl", SetLastError = true)]
       private static extern IntPtr
-         KernelLibIoControl2CE(  IntPtr hLib
-                               , uint   dwIoControlCode
-                               , ref _WDAPIStruct_2 wdas
-                               , uint   nInBufSize
-                               , byte[] lpOutBuf
-                               , uint   nOutBufSize
-                               , ref uint nBytesReturned );
+         KernelLibIoControlCE(  IntPtr hLib
+                              , uint   dwIoControlCode
+                              , ref _WDAPIHandleStruct wdas
+                              , uint   nInBufSize
+                              , byte[] lpOutBuf
+                              , uint   nOutBufSize
+                              , ref uint nBytesReturned );
 
       /// <summary>
       /// The only import without SetLastError, so no Win32 error code is kept for the LED calls.
       /// </summary>
       [DllImport("Coredll.dll",EntryPoint="KernelIoControl")]
       private static extern int  
-         KernelIoControl3CE(  int dwIoControlCode //-- info of the control code to be performed
-                            , IntPtr lpInBuf
-                            , int  nInBufSize
-                            , out IntPtr lpOutBuf //--pointer to buffer to receive output
-                            , int  nOutBufSize
-                            , ref int  lpBytesReturned );//size of data returned to buffer
+         KernelIoControlCE(  int dwIoControlCode //-- info of the control code to be performed
+                           , IntPtr lpInBuf
+                           , int  nInBufSize
+                           , out IntPtr lpOutBuf //--pointer to buffer to receive output
+                           , int  nOutBufSize
+                           , ref int  lpBytesReturned );//size of data returned to buffer
 
       [DllImport ("coredll.dll", SetLastError = true, EntryPoint = "CloseHandle")]
       private static extern bool
@@ -322,10 +322,10 @@ namespace Quarerio.TK_16L.Common
         IntPtr Buffer_Out = IntPtr.Zero;
 
         if (Turn_On)
-          KernelIoControl_3 ((int) IOCTL_HAL_SET_LED1 (),
+          KernelIoControl (IOCTL_HAL_SET_LED1 (),
                              IntPtr.Zero, 0, out Buffer_Out, 0, ref nBytesReturned);
         else
-          KernelIoControl_3 ((int) IOCTL_HAL_SET_LED0 (),
+          KernelIoControl (IOCTL_HAL_SET_LED0 (),
                              IntPtr.Zero, 0, out Buffer_Out, 0, ref nBytesReturned);
         }
 
@@ -382,68 +382,68 @@ namespace Quarerio.TK_16L.Common
       /// </summary>
       private static bool StartWatchDogTimer (IntPtr hWatchDog)
         {
-        _WDAPIStruct_2 WDAPI_Data_2;
+        _WDAPIHandleStruct WDAPI_Data;
         uint nBytesReturned = 0;
 
-        WDAPI_Data_2.watchdog   = hWatchDog;
-        WDAPI_Data_2.dwPeriod   = 0;
-        WDAPI_Data_2.dwWait     = 0;
-        WDAPI_Data_2.dwDfltAction = 0;
-        WDAPI_Data_2.dwParam    = 0;
-        WDAPI_Data_2.dwFlags    = 0;
+        WDAPI_Data.watchdog   = hWatchDog;
+        WDAPI_Data.dwPeriod   = 0;
+        WDAPI_Data.dwWait     = 0;
+        WDAPI_Data.dwDfltAction = 0;
+        WDAPI_Data.dwParam    = 0;
+        WDAPI_Data.dwFlags    = 0;
 
         return IntPtr.Zero !=
-        KernelLibIoControl_2 (  (IntPtr) KMOD_CORE
-                              , IOCTL_KLIB_WDOGAPI
-                              , ref WDAPI_Data_2
-                              , (uint) Marshal.SizeOf (WDAPI_Data_2)
-                              , null
-                              , WDAPI_START
-                              , ref nBytesReturned);
+        KernelLibIoControl (  (IntPtr) KMOD_CORE
+                            , IOCTL_KLIB_WDOGAPI
+                            , ref WDAPI_Data
+                            , (uint) Marshal.SizeOf (WDAPI_Data)
+                            , null
+                            , WDAPI_START
+                            , ref nBytesReturned);
         }
 
       internal static bool StopWatchDogTimer (IntPtr hWatchDog)
         {
-        _WDAPIStruct_2 WDAPI_Data_2;;
+        _WDAPIHandleStruct WDAPI_Data;
         uint nBytesReturned = 0;
 
-        WDAPI_Data_2.watchdog   = hWatchDog;
-        WDAPI_Data_2.dwPeriod   = 0;
-        WDAPI_Data_2.dwWait     = 0;
-        WDAPI_Data_2.dwDfltAction = 0;
-        WDAPI_Data_2.dwParam    = 0;
-        WDAPI_Data_2.dwFlags    = 0;
+        WDAPI_Data.watchdog   = hWatchDog;
+        WDAPI_Data.dwPeriod   = 0;
+        WDAPI_Data.dwWait     = 0;
+        WDAPI_Data.dwDfltAction = 0;
+        WDAPI_Data.dwParam    = 0;
+        WDAPI_Data.dwFlags    = 0;
 
         return IntPtr.Zero !=
-        KernelLibIoControl_2 (  (IntPtr) KMOD_CORE
-                              , IOCTL_KLIB_WDOGAPI
-                              , ref WDAPI_Data_2
-                              , (uint) Marshal.SizeOf (typeof (_WDAPIStruct))
-                              , null
-                              , WDAPI_STOP
-                              , ref nBytesReturned );
+        KernelLibIoControl (  (IntPtr) KMOD_CORE
+                            , IOCTL_KLIB_WDOGAPI
+                            , ref WDAPI_Data
+                            , (uint) Marshal.SizeOf (typeof (_WDAPIStruct))
+                            , null
+                            , WDAPI_STOP
+                            , ref nBytesReturned );
         }
 
       private static bool RefreshWatchDogTimer (IntPtr hWatchDog)
         {
-        _WDAPIStruct_2 WDAPI_Data_2;
+        _WDAPIHandleStruct WDAPI_Data;
         uint nBytesReturned = 0;
 
-        WDAPI_Data_2.watchdog   = hWatchDog;
-        WDAPI_Data_2.dwPeriod   = 0;
-        WDAPI_Data_2.dwWait     = 0;
-        WDAPI_Data_2.dwDfltAction = 0;
-        WDAPI_Data_2.dwParam    = 0;
-        WDAPI_Data_2.dwFlags    = 0;
+        WDAPI_Data.watchdog   = hWatchDog;
+        WDAPI_Data.dwPeriod   = 0;
+        WDAPI_Data.dwWait     = 0;
+        WDAPI_Data.dwDfltAction = 0;
+        WDAPI_Data.dwParam    = 0;
+        WDAPI_Data.dwFlags    = 0;
 
         return IntPtr.Zero !=
-        KernelLibIoControl_2 (  (IntPtr) KMOD_CORE
-                              , IOCTL_KLIB_WDOGAPI
-                              , ref WDAPI_Data_2
-                              , (uint) Marshal.SizeOf (typeof (_WDAPIStruct))
-                              , null
-                              , WDAPI_REFRESH
-                              , ref nBytesReturned );
+        KernelLibIoControl (  (IntPtr) KMOD_CORE
+                            , IOCTL_KLIB_WDOGAPI
+                            , ref WDAPI_Data
+                            , (uint) Marshal.SizeOf (typeof (_WDAPIStruct))
+                            , null
+                            , WDAPI_REFRESH
+                            , ref nBytesReturned );
         }
 
       private static bool CloseWatchDogTimer (IntPtr hWatchDog)
@@ -491,33 +491,33 @@ namespace Quarerio.TK_16L.Common
         return IntPtr.Zero;
         }
 
-      private static IntPtr KernelLibIoControl_2 (  IntPtr hLib
-                                                  , uint dwIoControlCode
-                                                  , ref _WDAPIStruct_2 wdas
-                                                  , uint nInBufSize
-                                                  , byte[] lpOutBuf
-                                                  , uint nOutBufSize
-                                                  , ref uint   lpBytesReturned )
+      private static IntPtr KernelLibIoControl (  IntPtr hLib
+                                                , uint dwIoControlCode
+                                                , ref _WDAPIHandleStruct wdas
+                                                , uint nInBufSize
+                                                , byte[] lpOutBuf
+                                                , uint nOutBufSize
+                                                , ref uint   lpBytesReturned )
         {
         if (Environment.OSVersion.Platform == PlatformID.WinCE)
-          return KernelLibIoControl2CE (hLib, dwIoControlCode, ref wdas
-                                        , nInBufSize
-                                        , lpOutBuf, nOutBufSize, ref lpBytesReturned);
+          return KernelLibIoControlCE (hLib, dwIoControlCode, ref wdas
+                                       , nInBufSize
+                                       , lpOutBuf, nOutBufSize, ref lpBytesReturned);
         return IntPtr.Zero;
         }
 
-      private static int KernelIoControl_3(  int     dwIoControlCode
-                                           , IntPtr  lpInBuf
-                                           , int     nInBufSize
-                                           , out IntPtr   lpOutBuf
-                                           , int     nOutBufSize
-                                           , ref int lpBytesReturned )
+      private static int KernelIoControl(  int     dwIoControlCode
+                                         , IntPtr  lpInBuf
+                                         , int     nInBufSize
+                                         , out IntPtr   lpOutBuf
+                                         , int     nOutBufSize
+                                         , ref int lpBytesReturned )
         {
         // The out parameter must be assigned on every path, including off CE.
         lpOutBuf = IntPtr.Zero;
         if (Environment.OSVersion.Platform == PlatformID.WinCE)
-          return KernelIoControl3CE( dwIoControlCode, lpInBuf, nInBufSize
-                                      , out lpOutBuf, nOutBufSize, ref lpBytesReturned);
+          return KernelIoControlCE( dwIoControlCode, lpInBuf, nInBufSize
+                                    , out lpOutBuf, nOutBufSize, ref lpBytesReturned);
         return 0;
         }
 
