@@ -58,8 +58,8 @@ namespace ComponentAce.Compression.Archiver
             MemoryStream ms = new MemoryStream(source);
             ms.Position = offset;
             BinaryReader reader = new BinaryReader(ms);
-            this.signature = (int)reader.ReadInt32();
-            this.filenameLength = (int)reader.ReadInt32();
+            this.signature = reader.ReadInt32();
+            this.filenameLength = reader.ReadInt32();
             // ReadBytes returns fewer bytes if the buffer ends early, so a truncated field yields
             // a shorter name instead of an error.
             byte[] u = reader.ReadBytes(filenameLength * sizeof(char));

@@ -45,9 +45,8 @@ namespace ComponentAce.Compression.Archiver
         internal int AllocItemCount;
         internal int ItemCount;
 
-        internal void SetItem(int Index1, DirItem Value)
+        internal void SetItem(int Index, DirItem Value)
         {
-            int Index = Index1;
             // Bounds are checked against the logical Count, not the list's capacity.
             if ((Index < 0) || (Index >= this.Count))
                 throw ExceptionBuilder.Exception(ArchiverExceptionEnum.DirArraySetItem);
@@ -74,7 +73,7 @@ namespace ComponentAce.Compression.Archiver
         {
             if ((Index < 0) || (Index >= this.Count))
                 throw ExceptionBuilder.Exception(ArchiverExceptionEnum.DirArrayGetItem);
-            return ((DirItem)(FItems[Index]));
+            return FItems[Index];
         }
 
         public DirItem this[int index]
