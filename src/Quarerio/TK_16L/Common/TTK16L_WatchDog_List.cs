@@ -85,7 +85,7 @@ namespace Quarerio.TK_16L.Common
                         // elapsed time is read consistently.
                         lock (watchdogs_list[i].Stopwatch)
                         {
-                            if (watchdogs_list[i].Stopwatch.IsRunning && (watchdogs_list[i].Stopwatch.ElapsedMilliseconds + delta) >= (long)watchdogs_list[i].RefreshPeriod)
+                            if (watchdogs_list[i].Stopwatch.IsRunning && (watchdogs_list[i].Stopwatch.ElapsedMilliseconds + delta) >= watchdogs_list[i].RefreshPeriod)
                             {
                                 // Для отладки
                                 int rest = (int)(watchdogs_list[i].RefreshPeriod - watchdogs_list[i].Stopwatch.ElapsedMilliseconds);
