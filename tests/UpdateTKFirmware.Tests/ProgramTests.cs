@@ -19,16 +19,16 @@ namespace UpdateTKFirmware.Tests
 
         readonly string _root = Directory.CreateTempSubdirectory("tkroot").FullName;
 
-        string Path_(string name) { return Path.Combine(_root, name); }
-        string Read(string name) { return File.ReadAllText(Path_(name)); }
-        void Write(string name, string text) { File.WriteAllText(Path_(name), text); }
+        string InRoot(string name) { return Path.Combine(_root, name); }
+        string Read(string name) { return File.ReadAllText(InRoot(name)); }
+        void Write(string name, string text) { File.WriteAllText(InRoot(name), text); }
 
         /// <summary>
         /// The sample firmware image: name and content pairs, zipped with the given password.
         /// </summary>
         void MakeImage(string password)
         {
-            using (ZipOutputStream zip = new ZipOutputStream(File.Create(Path_(@"\NANDFLASH\tkosimage.rom"))))
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(InRoot(@"\NANDFLASH\tkosimage.rom"))))
             {
                 zip.Password = password;
                 string[] entries = {
@@ -114,7 +114,7 @@ namespace UpdateTKFirmware.Tests
             Assert.Contains(@"Not Exist : \NANDFLASH\UpdateTKFirmware.exe", output);
             Assert.DoesNotContain("Manual Mode Finished", output);
             Assert.Equal("original", Read(@"\NANDFLASH\launcher.cfg"));
-            Assert.False(File.Exists(Path_(@"\NANDFLASH\launcher.bkp")));
+            Assert.False(File.Exists(InRoot(@"\NANDFLASH\launcher.bkp")));
         }
 
         [Fact]
@@ -122,7 +122,7 @@ namespace UpdateTKFirmware.Tests
         {
             MakeImage(Password);
             LayOutController();
-            File.Move(Path_(@"\NANDFLASH\launcher.cfg"), Path_(@"\NANDFLASH\launcher.bkp"));
+            File.Move(InRoot(@"\NANDFLASH\launcher.cfg"), InRoot(@"\NANDFLASH\launcher.bkp"));
             Write(@"\NANDFLASH\launcher.cfg", "manual update");
 
             string output = Run("update");
@@ -134,8 +134,8 @@ namespace UpdateTKFirmware.Tests
             Assert.Equal("image b", Read(@"\b.bin"));
             foreach (string file in Files0_0)
                 Assert.Equal("image " + file, Read(@"\NANDFLASH\0_0\" + file));
-            Assert.False(File.Exists(Path_(@"\NANDFLASH\launcher.cmd")));
-            Assert.False(File.Exists(Path_(@"\NANDFLASH\launcher.bkp")));
+            Assert.False(File.Exists(InRoot(@"\NANDFLASH\launcher.cmd")));
+            Assert.False(File.Exists(InRoot(@"\NANDFLASH\launcher.bkp")));
             Assert.Equal("original", Read(@"\NANDFLASH\launcher.cfg"));
         }
 
@@ -163,7 +163,7 @@ namespace UpdateTKFirmware.Tests
             foreach (string file in Files0_0)
             {
                 Assert.Contains(@"Process File Failure :0_0\" + file, log);
-                Assert.False(File.Exists(Path_(@"\NANDFLASH\0_0\" + file)));
+                Assert.False(File.Exists(InRoot(@"\NANDFLASH\0_0\" + file)));
             }
             Assert.Contains(@"Process File Failure :MANUALUPDATE\launcher.cfg", log);
             Assert.Equal(Fallback, Read(@"\NANDFLASH\launcher.cfg"));
